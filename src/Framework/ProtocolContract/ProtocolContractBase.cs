@@ -50,7 +50,6 @@ namespace Zenlebex.Framework.ProtocolContract {
         }
 
         private static Dictionary<byte, ParamInfo> _paramInfoTable = new Dictionary<byte, ParamInfo>();
-        private static HashSet<byte> _requiredParamCodeSet = new HashSet<byte>();
 
         protected static void RegisterParameterInfo(byte paramCode, Type type) {
             RegisterParameterInfo(paramCode, type, "", false);
@@ -75,9 +74,6 @@ namespace Zenlebex.Framework.ProtocolContract {
                 IsOptional = isOptional,
                 Name = name
             });
-            if (!isOptional) {
-                _requiredParamCodeSet.Add(paramCode);
-            }
         }
 
         readonly HashSet<byte> _missingParams = new HashSet<byte>();
