@@ -29,9 +29,6 @@ namespace Zenlebex.Framework.ProtocolContract {
 
     public abstract class ProtocolContractBase<T> : ProtocolContractBase
         where T : ProtocolContractBase {
-        /// <summary>
-        /// Base
-        /// </summary>
         protected ProtocolContractBase() {}
 
         private bool _isValidated;
